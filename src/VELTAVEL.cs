@@ -58,7 +58,7 @@ namespace VELTAVEL {
             // Appending the template to the item list makes it a spawnable item alongside the
             // built-in ones.
             itemdatabase.d.items = itemdatabase.d.items.Append(temp).ToArray();
-            temp.GetComponentInChildren<Collider>().enabled = false;
+            temp.GetComponentInChildren<Collider>(true).enabled = false;
         }
         internal class TempSpawner :MonoBehaviour {
             /// <summary>
@@ -233,7 +233,7 @@ namespace VELTAVEL {
                                 for (int i = 0; i < szamok.Length; i++) {
                                     szamok[i].r.transform.localScale = new Vector3(1, 1, 1);
                                     szamok[i].r.enabled = false;
-                                    gameObject.GetComponentInChildren<usablescript>().gameObject.SetActive(false);
+                                    gameObject.GetComponentInChildren<usablescript>(true).gameObject.SetActive(false);
                                 }
                             }
                         }

@@ -14,8 +14,8 @@ public class mainscript : MonoBehaviour {
     // The game prepares a freshly spawned item here; the stand-in has nothing to prepare.
     public void PostSpawn(GameObject g) { }
 
-    // Sets itemdatabase.d, M and savedatascript.d, and builds the prefabs under an inactive object,
-    // so only copies of them run.
+    // Sets itemdatabase.d, M and savedatascript.d, and builds the prefabs outside the scene, so
+    // only copies of them run.
     public static void NewWorld(int seed) {
         Engine.NewScene();
         GameObject game = new GameObject("Game");
@@ -24,7 +24,6 @@ public class mainscript : MonoBehaviour {
         savedatascript.d = game.AddComponent<savedatascript>();
         itemdatabase.d = game.AddComponent<itemdatabase>();
         GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
 
         itemdatabase.d.gerror = Child(prefabs, "gerror");
         itemdatabase.d.gerror.AddComponent<MeshFilter>().mesh = new Mesh { name = "error" };
@@ -53,6 +52,7 @@ public class mainscript : MonoBehaviour {
         Child(compass, "button").AddComponent<usablescript>();
         itemdatabase.d.gww2compass = compass;
         itemdatabase.d.items = new[] { compass };
+        Engine.objects.RemoveAll(Engine.TreeOf(prefabs).Contains);
     }
 
     static GameObject Child(GameObject parent, string name) {

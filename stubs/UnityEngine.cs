@@ -147,8 +147,8 @@ namespace UnityEngine {
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        // Looks at the object, then its children depth first.
-        public T GetComponentInChildren<T>() => Engine.TreeOf(this).Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);
+        // Looks at the object, then its children depth first; inactive ones only when asked to.
+        public T GetComponentInChildren<T>(bool includeInactive = false) => Engine.TreeOf(this).Where(o => includeInactive || o.activeInHierarchy).Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);
     }
 
     public class Component : Object {

@@ -56,7 +56,7 @@ namespace Tests {
             GameObject item = itemdatabase.d.items.Last();
             Assert.Equal("Temperature gauge", item.name);
             Assert.False(item.activeInHierarchy);
-            Assert.False(item.GetComponentInChildren<Collider>().enabled);
+            Assert.False(item.GetComponentInChildren<Collider>(true).enabled);
         }
 
         [Fact]
