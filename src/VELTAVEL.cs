@@ -95,8 +95,7 @@ namespace VELTAVEL {
             public attachablescript attach;
             public void Start() {
 
-                tosaveitemscript component;
-                if (TryGetComponent<tosaveitemscript>(out component)) {
+                if (TryGetComponent<tosaveitemscript>(out tosaveitemscript component)) {
                     if(!component.started) component.FStart();
                     // The random source is seeded from the save id times 987 times the world seed,
                     // so the same compass gets the same face on every load.
@@ -270,7 +269,7 @@ namespace VELTAVEL {
                     meterstuff.value = mutatoValue;
                     // Unlike the face, the needles use the lit material whenever there is no car,
                     // and follow the lamp and ignition test otherwise.
-                    meterstuff.mutato.R.material = !(car == null) && (car.lampak == 0 || !car.ignition) ? meterstuff.mutato.OffM : meterstuff.mutato.OnM;
+                    meterstuff.mutato.R.material = car != null && (car.lampak == 0 || !car.ignition) ? meterstuff.mutato.OffM : meterstuff.mutato.OnM;
                 }
 
             }
@@ -283,7 +282,7 @@ namespace VELTAVEL {
                 try {
                     foreach (MonoBehaviour comp in gameObject.GetComponents<MonoBehaviour>()) {
                         if (comp != this) {
-                            string lower = comp.GetType().Name.ToString().ToLower();
+                            string lower = comp.GetType().Name.ToLower();
                             if (lower.Contains("renbevio") || lower.Contains("tacho") || lower.Contains("belberel") || lower.Contains("temp") || lower.Contains("guage") || lower.Contains("gauge") || lower.Contains("distance")) {
                                 comp.enabled = false;
                                 Destroy(comp);
