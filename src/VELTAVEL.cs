@@ -137,7 +137,7 @@ namespace VELTAVEL {
                             meter.OffM.EnableKeyword("_ALPHAPREMULTIPLY_ON");
                             meter.OffM.SetFloat("_SpecularHighlights", 0);
                             meter.OffM.EnableKeyword("_SPECULARHIGHLIGHTS_OFF");
-                            meter.OffM.renderQueue = 3000;
+                            meter.OffM.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
 
                             // The lit material copies all the transparency settings above and then
                             // adds emission from the face texture itself, so the painted markings

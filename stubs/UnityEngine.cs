@@ -293,4 +293,5 @@ namespace UnityEngine {
 namespace UnityEngine.Rendering {
     public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
     public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1 }
+    public enum RenderQueue { Transparent = 3000 }
 }
