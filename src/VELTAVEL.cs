@@ -35,10 +35,10 @@ namespace VELTAVEL {
             // reused by every gauge on later database loads.
             if (textures == null) {
                 List<UnityEngine.Texture> texturesList = new List<UnityEngine.Texture>();
-                foreach (string i in Directory.GetFiles(ModLoader.GetModAssetsFolder(this))) {
+                foreach (string file in Directory.GetFiles(ModLoader.GetModAssetsFolder(this))) {
                     // The extension test is case-insensitive because the path is lowercased first.
-                    if (i.ToLower().EndsWith("dds")) {
-                        texturesList.Add(LoadAssets.LoadTexture(this, Path.GetFileName(i), false));
+                    if (file.ToLower().EndsWith("dds")) {
+                        texturesList.Add(LoadAssets.LoadTexture(this, Path.GetFileName(file), false));
                     }
                 }
                 textures = texturesList.ToArray();
